@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace ProjectProphet.StageAddons
+{
+    public static class GMuseum
+    {
+        public static void RollCredits()
+        {
+            // Only loads and spawns the credits stage.
+            GameObject goobers = Utils.LoadAndInstantiateStage("m");
+        }
+    }
+}
