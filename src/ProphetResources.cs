@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using System.Security.Policy;
 using System.Runtime.CompilerServices;
-using UnityEngine.Audio;
 using UnityEngine.AddressableAssets;
 
 namespace ProjectProphet

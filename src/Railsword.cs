@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Audio;
 using System.Collections;
 using ProjectProphet.Behaviours;
 

@@ -1,5 +1,4 @@
 using System;
-using GameConsole.Commands;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -18,6 +18,13 @@ namespace ProjectProphet.Patching
         public bool gabe;
         private MethodInfo method;
 
+        /// <summary>
+        /// A main stage, run in the special mode.
+        /// </summary>
+        public StageAddon(int stage) : this(stage, true)
+        {
+        }
+
         public StageAddon(int stage, bool duringGabrielMode)
         {
             this.stage = stage;

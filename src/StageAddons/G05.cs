@@ -1,5 +1,4 @@
 using ProjectProphet.Patching;
-using SoundyStuff.C419;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using BepInEx;
 using HarmonyLib;
-using HarmonyLib.Tools;
 using ProjectProphet.Patching;
 using System.Collections.Generic;
 using ULTRAKILL.Cheats;

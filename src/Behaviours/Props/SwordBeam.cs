@@ -1,4 +1,3 @@
-using ProjectProphet.Utilities;
 using UnityEngine;
 
 namespace ProjectProphet.Behaviours.Props
