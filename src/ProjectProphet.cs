@@ -36,6 +36,8 @@ namespace ProjectProphet
         public static void SwitchGabe(bool on)
         {
             gabeOn = on;
+            if (!on)
+                Damned.Disable();
         }
 
         public static void ToggleOffPopup()

@@ -667,7 +667,7 @@ namespace UnityEngine
             {
                 GameObject g = t.gameObject;
                 bool now = g.activeInHierarchy;
-                if (now == before[g])
+                if (!before.TryGetValue(g, out bool was) || now == was)
                     return;
                 foreach (Component c in g.components.ToList())
                 {
