@@ -27,8 +27,9 @@ namespace ProjectProphet.Tests
             GameObject popup = Host.Stage("00");
             Host.Child(popup, "OK").AddComponent<Button>();
             GameObject damned = Host.Stage("damned");
-            GameObject panel = Host.Child(Host.Child(damned, "Canvas"), "Back").transform.parent.gameObject;
-            GameObject choices = Host.Child(panel, "Popup");
+            GameObject canvas = Host.Child(damned, "Canvas");
+            Host.Child(canvas, "Back");
+            GameObject choices = Host.Child(canvas, "Popup");
             Host.Child(choices, "Quit").AddComponent<Button>();
             Host.Child(choices, "Continue").AddComponent<Button>();
             Host.Stage("severance");
