@@ -30,6 +30,7 @@ namespace ProjectProphet
 
             harmony = new Harmony(HarmonyId);
             harmony.PatchAll(typeof(UniversalPatches));
+            harmony.PatchAll(typeof(TerminalPatches));
             Utils.Log("Started");
         }
 

@@ -341,11 +341,20 @@ public class StyleHUD : MonoSingleton<StyleHUD>
 {
     public int totalPoints;
     public List<string> ids = new List<string>();
+    public Dictionary<string, string> displayNames = new Dictionary<string, string>();
+    public Dictionary<string, float> freshnessValues = new Dictionary<string, float>();
+    public List<string> shownNames = new List<string>();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Start()
+    {
+    }
 
     public void AddPoints(int points, string pointID, GameObject sourceWeapon = null, EnemyIdentifier eid = null, int count = -1, string prefix = "", string postfix = "")
     {
         totalPoints += points;
         ids.Add(pointID);
+        shownNames.Add(displayNames.TryGetValue(pointID, out string name) ? name : pointID);
     }
 }
 
@@ -517,6 +526,11 @@ public class HudMessage : MonoBehaviour
 public class ShopZone : MonoBehaviour
 {
     public AudioSource music;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Start()
+    {
+    }
 }
 
 public class IntroText : MonoBehaviour
@@ -712,6 +726,11 @@ public class GunColorController : MonoSingleton<GunColorController>
     public GunColorPreset[] nailgunColors;
     public GunColorPreset[] railcannonColors;
     public GunColorPreset[] rocketLauncherColors;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Start()
+    {
+    }
 }
 
 public class GunColorGetter : MonoBehaviour
