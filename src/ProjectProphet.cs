@@ -30,6 +30,7 @@ namespace ProjectProphet
 
             harmony = new Harmony(HarmonyId);
             harmony.PatchAll(typeof(UniversalPatches));
+            harmony.PatchAll(typeof(PropPatches));
             Utils.Log("Started");
         }
 

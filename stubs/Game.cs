@@ -409,6 +409,7 @@ public class EnemyIdentifier : MonoBehaviour
 
     public static bool CheckHurtException(EnemyType attacker, EnemyType receiver, EnemyTarget attackTarget = null) => false;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void DeliverDamage(GameObject target, Vector3 force, Vector3 hitPoint, float multiplier, bool tryForExplode = false, float critMultiplier = 0f, GameObject sourceWeapon = null, bool ignoreTotalDamageTakenMultiplier = false)
     {
         health -= multiplier;
@@ -767,6 +768,16 @@ public class Projectile : MonoBehaviour
 
     private void Awake() => rb = GetComponent<Rigidbody>();
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void OnTriggerEnter(Collider other)
+    {
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Update()
+    {
+    }
+
     public void Explode()
     {
         active = false;
@@ -816,6 +827,11 @@ public class Nail : MonoBehaviour
         aud = GetComponent<AudioSource>();
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void FixedUpdate()
+    {
+    }
+
     public float GetFodderDamageMultiplier(EnemyType type) => type == EnemyType.Filth || type == EnemyType.Stray ? 2f : 1f;
 
     public void RemoveTime() => Destroy(gameObject);
@@ -841,6 +857,9 @@ public class Harpoon : MonoBehaviour
     public bool punched;
     public bool drilling;
     public Vector3 startPosition;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Punched() => punched = true;
 }
 
 public class Cannonball : MonoBehaviour
@@ -867,6 +886,9 @@ public class Cannonball : MonoBehaviour
         rb = GetComponent<Rigidbody>();
         col = GetComponent<Collider>();
     }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Launch() => launched = true;
 
     public void InstaBreakDefenceCancel()
     {
