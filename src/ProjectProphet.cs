@@ -31,6 +31,7 @@ namespace ProjectProphet
             harmony = new Harmony(HarmonyId);
             harmony.PatchAll(typeof(UniversalPatches));
             harmony.PatchAll(typeof(TerminalPatches));
+            harmony.PatchAll(typeof(PropPatches));
             Utils.Log("Started");
         }
 
