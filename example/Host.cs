@@ -29,6 +29,8 @@ namespace ProjectProphet.Example
             Resources.testamentMusic = new AudioClip { name = "testament" };
             Resources.mainMenuMusic = new AudioClip { name = "main menu" };
             Resources.crossbow = new[] { new AssetReference("ProjectProphet.Crossbow0") };
+            Resources.newWeaponCharges = GameObject.Prefab("NewWeaponCharges");
+            Resources.newWeaponCharges.AddComponent<NewWeaponCharges>().crossbow1SChargeSound = GameObject.Prefab("Crossbow1S Charge Sound");
             Addressables.Register("ProjectProphet.Resources", rs);
         }
 

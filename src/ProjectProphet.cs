@@ -28,8 +28,12 @@ namespace ProjectProphet
             MetaDatabase.InitStageAddons();
             MetaDatabase.InitStyleKVPs();
 
+            // The new weapons' meters live on one object kept across scenes.
+            DontDestroyOnLoad(Instantiate(MetaDatabase.resources.newWeaponCharges));
+
             harmony = new Harmony(HarmonyId);
             harmony.PatchAll(typeof(UniversalPatches));
+            harmony.PatchAll(typeof(ChargePatches));
             Utils.Log("Started");
         }
 

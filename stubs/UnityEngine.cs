@@ -887,7 +887,9 @@ namespace UnityEngine
             }
             if (type.IsSerializable)
             {
-                object copy = Activator.CreateInstance(type, true);
+                // A class without a parameterless constructor (AnimationCurve) is made blank, then its fields copied.
+                object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 CopyFields(v, copy, map, depth + 1);
                 return copy;
             }
