@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using BepInEx.Configuration;
 using ProjectProphet.Behaviours;
@@ -38,7 +39,7 @@ namespace ProjectProphet.Tests
             GameProgressSaver.currentSlot = 0;
         }
 
-        public static void Probe() => probeRuns++;
+        internal static void Probe() => probeRuns++;
 
         private static void BuildPlayer()
         {
@@ -176,7 +177,7 @@ namespace ProjectProphet.Tests
         public void NumberedLevelRunsItsAddonOnlyInItsModeAndNeverWithoutACurrentScene()
         {
             StageAddon probe = new StageAddon(99);
-            probe.SetMethodInfo(typeof(FlowTests).GetMethod(nameof(Probe)));
+            probe.SetMethodInfo(typeof(FlowTests).GetMethod(nameof(Probe), BindingFlags.Static | BindingFlags.NonPublic));
             MetaDatabase.sceneToBundle[99] = probe;
             SceneManager.Register("Level 9-9", 40, null);
             probeRuns = 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using ProjectProphet.Behaviours;
 using ProjectProphet.Example;
 using UnityEngine;
@@ -214,6 +215,20 @@ namespace ProjectProphet.Tests
             Press(input.Fire2);
             Assert.Equal(0.5f, Charges.crossbow0Charge);
             Assert.Equal(1, Count("Charged Stake(Clone)"));
+
+            // Under the no-cooldown cheat the shot fires and nothing is spent.
+            FieldInfo noCooldown = typeof(GameProgressSaver).Assembly.GetTypes().Single(t => t.Name == "NoWeaponCooldown").GetField("NoCooldown");
+            noCooldown.SetValue(null, true);
+            try
+            {
+                Press(input.Fire2);
+            }
+            finally
+            {
+                noCooldown.SetValue(null, false);
+            }
+            Assert.Equal(2, Count("Charged Stake(Clone)"));
+            Assert.True(Charges.crossbow0SCharge >= 5.9f);
         }
 
         [Fact]
