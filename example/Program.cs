@@ -45,7 +45,7 @@ namespace ProjectProphet.Example
             Host.Step();
             GameObject revolver = GameObject.Find("RevolverPickUp");
             AssetReference weapon = Traverse.Create(revolver.GetComponent<WeaponPickUp>()).Field("weapon").GetValue<AssetReference>();
-            Console.WriteLine("Level 0-2: pickup holds " + revolver.transform.GetChild(0).name + ", weapon = " + weapon?.RuntimeKey + ", revolver model left = " + revolver.transform.childCount);
+            Console.WriteLine("Level 0-2: pickup holds " + revolver.transform.GetChild(0).name + ", weapon = " + weapon?.RuntimeKey + ", revolver model gone = " + !revolver.transform.Find("Revolver Model"));
 
             Directory.Delete(folder, true);
         }

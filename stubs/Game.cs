@@ -236,13 +236,14 @@ public class NewMovement : MonoSingleton<NewMovement>
     public float antiHp;
     public bool modNoJump;
     public bool modNoDashSlide;
-    public bool sliding;
 
     public void ForceAddAntiHP(float amount, bool silent = false, bool dontOverwriteHp = false, bool addToCooldown = true) => antiHp = Mathf.Clamp(antiHp + amount, 0, 99);
 
     public void ForceAntiHP(float amount, bool silent = false, bool dontOverwriteHp = false, bool addToCooldown = true) => antiHp = Mathf.Clamp(amount, 0, 99);
 
-    public void StopSlide() => sliding = false;
+    public void StopSlide()
+    {
+    }
 
     public void StopMovement() => rb.velocity = Vector3.zero;
 
@@ -252,11 +253,12 @@ public class NewMovement : MonoSingleton<NewMovement>
 public class CameraController : MonoSingleton<CameraController>
 {
     public Camera cam;
-    public float shake;
 
     public Vector3 GetDefaultPos() => transform.position;
 
-    public void CameraShake(float shakeAmount) => shake = Mathf.Max(shake, shakeAmount);
+    public void CameraShake(float shakeAmount)
+    {
+    }
 
     public void StopZoom()
     {
@@ -365,9 +367,10 @@ public class ColorBlindSettings : MonoSingleton<ColorBlindSettings>
 
 public class TimeController : MonoSingleton<TimeController>
 {
-    public int hitStops;
 
-    public void HitStop(float length) => hitStops++;
+    public void HitStop(float length)
+    {
+    }
 
     public void ParryFlash()
     {
@@ -541,17 +544,15 @@ public class IntroText : MonoBehaviour
 
 public class Door : MonoBehaviour
 {
-    public bool open;
-    public bool locked;
     public UnityEvent onFullyOpened = new UnityEvent();
 
     public void LockClose()
     {
-        open = false;
-        locked = true;
     }
 
-    public void Lock() => locked = true;
+    public void Lock()
+    {
+    }
 }
 
 public class FinalDoor : MonoBehaviour
@@ -565,9 +566,10 @@ public class ActivateArena : MonoBehaviour
 
 public class ActivateNextWave : MonoBehaviour
 {
-    public bool wavesEnded;
 
-    public void EndWaves() => wavesEnded = true;
+    public void EndWaves()
+    {
+    }
 }
 
 public enum PlayerType
@@ -650,9 +652,10 @@ public class Flammable : MonoBehaviour
 
 public class TimeBomb : MonoBehaviour
 {
-    public bool counting;
 
-    public void StartCountdown() => counting = true;
+    public void StartCountdown()
+    {
+    }
 }
 
 public class ComponentsDatabase : MonoSingleton<ComponentsDatabase>
@@ -699,11 +702,12 @@ public class ParryReceiver : MonoBehaviour
 public class Sisyphus : MonoBehaviour
 {
     public bool swinging = true;
-    public int parries;
 
     public void SwingStop() => swinging = false;
 
-    public void GotParried() => parries++;
+    public void GotParried()
+    {
+    }
 }
 
 public class GunColorPreset

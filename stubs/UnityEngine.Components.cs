@@ -30,7 +30,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool playOnAwake = true;
-        public bool loop;
 
         public bool isPlaying { get; private set; }
 

@@ -244,8 +244,6 @@ namespace UnityEngine
                     Engine.Send(this, value ? "OnEnable" : "OnDisable");
             }
         }
-
-        public bool isActiveAndEnabled => enabledField && go.activeInHierarchy;
     }
 
     public class Coroutine
@@ -285,15 +283,11 @@ namespace UnityEngine
                 Engine.coroutines.Remove(routine);
         }
 
-        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
-
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
 
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
 
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
-
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == this && i.method == methodName);
     }
 
     public class Transform : Component, IEnumerable
@@ -411,18 +405,6 @@ namespace UnityEngine
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
-
-        public void LookAt(Transform target) => LookAt(target.position);
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentField)
-            {
-                if (t == p)
-                    return true;
-            }
-            return false;
-        }
     }
 
     public class UnityException : Exception
@@ -437,15 +419,12 @@ namespace UnityEngine
         public static float deltaTime;
         public static float fixedDeltaTime = 0.02f;
         public static float time;
-        public static float timeScale = 1f;
         public static int frameCount;
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
 
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
 
@@ -945,8 +924,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
 
         public int buildIndex { get; }
-
-        public bool IsValid() => handle != 0;
     }
 
     public static class SceneManager
