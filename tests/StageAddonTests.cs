@@ -251,7 +251,7 @@ namespace ProjectProphet.Tests
             AssetBundle.RegisterScene("empty.lvl", "Empty");
             SceneManager.Register("Empty", -1, null);
             SceneManager.Register("Tutorial", 1, null);
-            Level("Level 6-2", true, () =>
+            Level("Level 6-2", false, () =>
             {
                 GameObject player = new GameObject("Player");
                 player.AddComponent<NewMovement>().rb = player.AddComponent<Rigidbody>();
@@ -286,7 +286,9 @@ namespace ProjectProphet.Tests
             Assert.Null(GameObject.Find("62(Clone)"));
             canvas.transform.Find("Intro/LoadSlotOBA").GetComponent<ObjectActivator>().Activate();
             Assert.True(Traverse.Create(typeof(V62)).Field<AssetBundle>("heresyEmptyScene").Value == null && canvas == null);
-            Assert.True(GameProgressSaver.currentSlot == 10 && SceneHelper.CurrentScene == "Tutorial");
+            Assert.True(GameProgressSaver.currentSlot == 10 && ProjectProphet.gabeOn && SceneHelper.CurrentScene == "Tutorial");
+            SceneHelper.LoadScene("Level 6-2");
+            Assert.Null(GameObject.Find("62(Clone)"));
         }
 
         private static GameObject At(GameObject root, params string[] paths)

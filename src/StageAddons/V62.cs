@@ -26,7 +26,7 @@ namespace ProjectProphet.StageAddons
         public static GameObject heresyEndCanvas;
         static AssetBundle heresyEmptyScene;
 
-        [StageAddon(62)]
+        [StageAddon(62, false)]
         public static void Initialize()
         {
             Debug.Log("Blarg");
