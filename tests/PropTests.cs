@@ -125,6 +125,8 @@ namespace ProjectProphet.Tests
             Assert.Equal(1.1f, spawned.Single(s => s.transform.position.x == 30).dps, 4);
             Assert.True(broken == null && floor == null && wall && held);
             Assert.True(!wall.launched && wall.rb.velocity == V(-8, 25, 0) && Count("Rebound") == 1);
+            Host.Step();
+            Assert.Equal(25f - 9f * 0.02f, wall.rb.velocity.y, 4);
         }
 
         [Fact]

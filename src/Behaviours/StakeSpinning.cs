@@ -12,9 +12,9 @@ namespace ProjectProphet.Behaviours {
         public void FixedUpdate() {
             RaycastHit hit;
 
-            // Adds an upward acceleration every physics step, countering gravity by 9 m/s²
-            // whenever rb.useGravity is on.
-            rb.AddForce(Vector3.up * extraGravity, ForceMode.Acceleration);
+            // Adds a downward acceleration of 9 m/s² every physics step on top of gravity, so a
+            // stake that is not launched falls in a short arc.
+            rb.AddForce(Vector3.down * extraGravity, ForceMode.Acceleration);
 
             if (launchingTowardsPlayer) Corrective();
 
@@ -126,7 +126,7 @@ namespace ProjectProphet.Behaviours {
 
         public void Rebound(Vector3 normal) {
             if (TryGetComponent(out Spin spin)) spin.enabled = true;
-            // Clearing launched hands the body back to gravity and the extra upward force, so it
+            // Clearing launched hands the body back to gravity and the extra downward pull, so it
             // arcs away from the surface.
             launched = false;
             rb.useGravity = true;
