@@ -208,6 +208,7 @@ namespace UnityEngine
     public static class Cursor
     {
         public static CursorLockMode lockState;
+        public static bool visible = true;
     }
 
     public static class RenderSettings

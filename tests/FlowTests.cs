@@ -241,12 +241,14 @@ namespace ProjectProphet.Tests
             SceneHelper.LoadScene("Level 1-2");
             Assert.False(NewMovement.Instance.gameObject.activeSelf);
             Assert.True(AudioListener.pause);
+            Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
 
             Transform popup = GameObject.Find("damned(Clone)").transform.GetChild(0).GetChild(1);
             popup.Find("Continue").GetComponent<Button>().onClick.Invoke();
             Assert.True(Damned.IsDamned);
             Assert.True(NewMovement.Instance.gameObject.activeSelf);
             Assert.False(AudioListener.pause);
+            Assert.Equal((CursorLockMode.Locked, false), (Cursor.lockState, Cursor.visible));
             Assert.Empty(GameStateManager.Instance.states);
             Assert.False(GameConsole.Console.Instance.consoleContainer.activeSelf);
 

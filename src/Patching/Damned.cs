@@ -28,15 +28,19 @@ namespace ProjectProphet.Patching
             popup.Find("Quit").GetComponent<Button>().onClick.AddListener(EndPopup);
             popup.Find("Continue").GetComponent<Button>().onClick.AddListener(ContinuePopup);
 
-            // Player and audio are stopped until a choice is made on the popup.
+            // Player and audio are stopped until a choice is made on the popup; the cursor is
+            // freed so its buttons can be clicked.
             MonoSingleton<NewMovement>.Instance.gameObject.SetActive(false);
             AudioListener.pause = true;
-            Cursor.lockState = CursorLockMode.Locked;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
         }
 
         private static void ContinuePopup()
         {
             AudioListener.pause = false;
+            Cursor.lockState = CursorLockMode.Locked;
+            Cursor.visible = false;
             GameStateManager.Instance.PopState("console");
             MonoSingleton<GameConsole.Console>.Instance.consoleContainer.SetActive(false);
             MonoSingleton<NewMovement>.Instance.gameObject.SetActive(true);
