@@ -200,9 +200,8 @@ namespace ProjectProphet
                 case 0:
                     if (charging)
                     {
-                        // The dash lasts only while Jump or Slide is held. Letting both go, or
-                        // dodging, ends it.
-                        if (!(pi.Jump.IsPressed || pi.Slide.IsPressed) || pi.Dodge.IsPressed)
+                        // Jumping, sliding or dodging ends the dash.
+                        if (pi.Jump.IsPressed || pi.Slide.IsPressed || pi.Dodge.IsPressed)
                         {
                             EndCharge();
                             chargeTime = 0;
@@ -414,7 +413,7 @@ namespace ProjectProphet
 
                 if (!env)
                 {
-                    SwingSuccess(hit.point, hit.transform, 1, 1, true);
+                    SwingSuccess(hit.point, hit.transform, 1, 1, charging);
                 }
 
 

@@ -89,16 +89,17 @@ namespace ProjectProphet.Tests
         }
 
         [Fact]
-        public void SwordDashesAlongTheCameraWhileJumpOrSlideIsHeld()
+        public void SwordDashesAlongTheCameraUntilAJumpSlideOrDodge()
         {
             Equip<Railsword>(Sword(0));
             Charges.sword0Exhaust = 1;
             Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
             Press(input.Fire2);
             Assert.True(Vector3.Distance(new Vector3(200, -12, 0), player.rb.velocity) < 0.01f);
-            Hold(input.Jump, 3);
+            Host.Step(3);
             Assert.Equal(25f, player.antiHp);
-            Host.Step();
+            Assert.True(player.rb.velocity.magnitude > 70f);
+            Press(input.Slide);
             Assert.Equal(70f, player.rb.velocity.magnitude, 3);
 
             Press(input.Fire2);
@@ -116,12 +117,16 @@ namespace ProjectProphet.Tests
             EnemyIdentifier enemy = body.GetComponent<EnemyIdentifier>();
             body.GetComponent<EnemyIdentifierIdentifier>().eid = enemy;
             Press(input.Fire2);
-            Hold(input.Jump, 3);
+            Host.Step(3);
             Assert.Equal((8f, "slice"), (enemy.health, enemy.hitter));
             Assert.Equal(new[] { "justice.pierce" }, MonoSingleton<StyleHUD>.Instance.ids);
+            // Light swings after the dash each hit the same enemy again.
+            Swing();
+            Swing();
+            Assert.Equal(4f, enemy.health);
             enemy.dead = true;
             Swing();
-            Assert.Equal(8f, enemy.health);
+            Assert.Equal(4f, enemy.health);
 
             Object.DestroyImmediate(body);
             Coin coin = Target("Coin", 14, typeof(Coin)).GetComponent<Coin>();
