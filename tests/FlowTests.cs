@@ -217,7 +217,7 @@ namespace ProjectProphet.Tests
             ProjectProphet.SwitchGabe(true);
             ProjectProphet.DidPopup.Value = true;
 
-            foreach (string scene in new[] { "Level 1-1", "005a4f2ce549277458596ee0f0d6e88c", "1f290c2101e628540bf9c6d1d2140750" })
+            foreach (string scene in new[] { "005a4f2ce549277458596ee0f0d6e88c", "1f290c2101e628540bf9c6d1d2140750" })
             {
                 SceneHelper.LoadScene(scene);
                 Assert.Equal(scene, SceneHelper.CurrentScene);
@@ -227,7 +227,10 @@ namespace ProjectProphet.Tests
             GameObject.Find("Quit Mission").GetComponent<Button>().onClick.Invoke();
             Assert.Equal("Main Menu", SceneHelper.CurrentScene);
 
+            // With the first room's door in the stage, the end waits for the door to open.
             SceneHelper.LoadScene("Level 1-1");
+            Host.Step(3);
+            Assert.Equal("Level 1-1", SceneHelper.CurrentScene);
             door.onFullyOpened.Invoke();
             Assert.Equal(End, SceneHelper.CurrentScene);
             Host.Step();

@@ -14,24 +14,22 @@ namespace ProjectProphet.StageAddons
     {
         public static void EAAssurance()
         {
-            // The door listener covers the normal route and the direct load covers the case where
-            // the door is never reached; whichever runs second is held off while PendingScene is
-            // set.
+            // The end scene loads when the first room's door opens, or at once where the stage has
+            // no such door.
             DoorLoader();
-            LoadEarlyAccess();
         }
 
         public static void DoorLoader()
         {
             try
             {
-                // Any missing object in this chain throws and is swallowed, so stages without this
-                // door simply skip the hook.
+                // Any missing object in this chain throws, so stages without this door load the
+                // end scene directly.
                 GameObject.Find("FirstRoom").transform.Find("Room").Find("FinalDoor").GetComponent<FinalDoor>().doors[0].onFullyOpened.AddListener(() => LoadEarlyAccess());
             }
             catch
             {
-
+                LoadEarlyAccess();
             }
         }
 
