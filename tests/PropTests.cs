@@ -242,6 +242,10 @@ namespace ProjectProphet.Tests
             Hurt(punched, "punch");
             Assert.Equal(1, Count("Boom"));
             Assert.True(punched.transform.rotation == cam.rotation && punched.GetComponent<Rigidbody>().velocity == cam.forward * 70f);
+            // The parried drop follows time, not frames: 0.2 s drops the same at 50 and 100 frames a second.
+            Host.Step(5, 0.02f);
+            Host.Step(10, 0.01f);
+            Assert.Equal(-0.2f / 3f / 0.02f, punched.GetComponent<Rigidbody>().velocity.y, 3);
             EnemyIdentifier victim = Enemy(V(31));
             Play(crashed, "OnTriggerEnter", victim.GetComponent<Collider>());
             Assert.True(victim.health == 95f && Count("Boom") == 2);

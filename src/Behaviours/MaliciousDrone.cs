@@ -115,9 +115,9 @@ namespace ProjectProphet.Behaviours
             }
             if (parried)
             {
-                // After a parry the drone loses about 0.33 units/s of vertical speed every frame,
-                // giving the parried flight a drop.
-                rb.AddForce(-Vector3.up / 3f, ForceMode.VelocityChange);
+                // After a parry the drone loses about 0.33 units/s of vertical speed per physics
+                // step of time, giving the parried flight the same drop at any frame rate.
+                rb.AddForce(-Vector3.up / 3f * (Time.deltaTime / Time.fixedDeltaTime), ForceMode.VelocityChange);
             }
             if (eid && eid.hooked && !hooked)
             {
