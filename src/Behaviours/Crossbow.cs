@@ -289,7 +289,7 @@ namespace ProjectProphet.Behaviours
 
             if (variation == 0)
                 NewWeaponCharges.crossbow0Charge = 0;
-            else
+            else if (variation == 1)
                 NewWeaponCharges.crossbow1Charge = 0;
 
             Instantiate(clipShoot);
