@@ -336,11 +336,9 @@ namespace ProjectProphet.Behaviours
                     stuff.InfoDesc.enableAutoSizing = true;
                     stuff.InfoDesc.fontSizeMin = 0;
                     stuff.InfoDesc.fontSizeMax = 32;
-                    // These auto-size limits override the 5 to 18 set above; only the range from 0
-                    // to 32 applies.
-                    stuff.Title.enableAutoSizing = true;
-                    stuff.Title.fontSizeMin = 0;
-                    stuff.Title.fontSizeMax = 32;
+                    stuff.InfoTitle.enableAutoSizing = true;
+                    stuff.InfoTitle.fontSizeMin = 0;
+                    stuff.InfoTitle.fontSizeMax = 32;
                     stuff.InfoIcon.sprite = variant.Icon;
                 }
                 infoTitles[w].text = wpn.Name;
