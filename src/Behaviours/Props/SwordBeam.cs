@@ -236,7 +236,7 @@ namespace ProjectProphet.Behaviours.Props
             if (!active) return;
 
             // Any wall in the probe sphere ends the beam; active is cleared so it fires once.
-            int wallHit = Physics.OverlapSphere(transform.position + wallHitOffset, wallHitRadius, wallMask, QueryTriggerInteraction.Ignore).Length;
+            int wallHit = Physics.OverlapSphere(transform.position + transform.rotation * wallHitOffset, wallHitRadius, wallMask, QueryTriggerInteraction.Ignore).Length;
             if (wallHit != 0)
             {
                 if (explosive)
