@@ -188,23 +188,29 @@ namespace ProjectProphet.Patching
         {
             int before = GameProgressSaver.currentSlot;
             GameProgressSaver.currentSlot = slot;
-            string savePath = GameProgressSaver.SavePath;
-            SaveSlotMenu.SlotData slotData = null;
-            if (!Directory.Exists(savePath))
+            try
             {
-                slotData = null;
+                string savePath = GameProgressSaver.SavePath;
+                SaveSlotMenu.SlotData slotData = null;
+                if (!Directory.Exists(savePath))
+                {
+                    slotData = null;
+                }
+                else if (!(GameProgressSaver.ReadFile(GameProgressSaver.generalProgressPath) is GameProgressMoneyAndGear))
+                {
+                    slotData = null;
+                }
+                else
+                {
+                    slotData = GameProgressSaver.GetDirectorySlotData(savePath);
+                }
+                if (slotData == null) slotData = new SaveSlotMenu.SlotData() { exists = false };
+                return slotData;
             }
-            else if (!(GameProgressSaver.ReadFile(GameProgressSaver.generalProgressPath) is GameProgressMoneyAndGear))
+            finally
             {
-                slotData = null;
+                GameProgressSaver.currentSlot = before;
             }
-            else
-            {
-                slotData = GameProgressSaver.GetDirectorySlotData(savePath);
-            }
-            if (slotData == null) slotData = new SaveSlotMenu.SlotData() { exists = false };
-            GameProgressSaver.currentSlot = before;
-            return slotData;
         }
     }
 }
