@@ -139,9 +139,9 @@ namespace ProjectProphet.Behaviours {
                                 rebonuge = true;
                                 reboundNormal = hit.normal;
                                 reboundPoint = hit.point;
-                                // Removes only this component. OnDestroy then spawns the stake at
-                                // the wall contact point instead of the shard's own position.
-                                Destroy(this);
+                                // OnDestroy then spawns the stake at the wall contact point instead
+                                // of the shard's own position.
+                                Destroy(gameObject);
                                 return;
                             }
                         }
