@@ -90,7 +90,7 @@ namespace ProjectProphet.Behaviours
                 GetRefs();
             // A charge below crossbowMax (0.5) means the last shot has not reloaded yet, so the
             // reload animation restarts from its first frame.
-            if (GetCharge() < .5f)
+            if (GetCharge() < NewWeaponCharges.crossbowMax)
             {
                 anim.CrossFade("CrossbowReload", 0);
             }
@@ -133,11 +133,11 @@ namespace ProjectProphet.Behaviours
             switch (variation)
             {
                 case 0:
-                    Var1Update();
+                    Var0Update();
                     break;
 
                 case 1:
-                    Var2Update();
+                    Var1Update();
                     break;
 
                 case 2:
@@ -149,13 +149,13 @@ namespace ProjectProphet.Behaviours
         /// Ice stake: hold Fire2 at full charge (9) to wind up, then release Fire2 or press Fire1
         /// to fire. Shot speed grows with the wind-up time.
         /// </summary>
-        private void Var2Update()
+        private void Var1Update()
         {
-            frost.material.SetFloat(FILL, NewWeaponCharges.crossbow1SCharge / 9);
+            frost.material.SetFloat(FILL, NewWeaponCharges.crossbow1SCharge / NewWeaponCharges.crossbow1SMax);
 
             // Fire1 while Fire2 is held also counts as release, so pressing both fires the ice
             // stake.
-            bool hasAltFire = (MonoSingleton<InputManager>.Instance.InputSource.Fire2.WasCanceledThisFrame || (MonoSingleton<InputManager>.Instance.InputSource.Fire1.WasPerformedThisFrame && MonoSingleton<InputManager>.Instance.InputSource.Fire2.IsPressed)) && (gc.activated && variation == 1 && NewWeaponCharges.crossbow1SCharge >= 9);
+            bool hasAltFire = (MonoSingleton<InputManager>.Instance.InputSource.Fire2.WasCanceledThisFrame || (MonoSingleton<InputManager>.Instance.InputSource.Fire1.WasPerformedThisFrame && MonoSingleton<InputManager>.Instance.InputSource.Fire2.IsPressed)) && (gc.activated && variation == 1 && NewWeaponCharges.crossbow1SCharge >= NewWeaponCharges.crossbow1SMax);
             if (hasAltFire)
             {
                 if (!wid || wid.delay == 0)
@@ -169,7 +169,7 @@ namespace ProjectProphet.Behaviours
                 }
             }
 
-            if (secondaryCharge > 0 && NewWeaponCharges.crossbow1SCharge >= 9)
+            if (secondaryCharge > 0 && NewWeaponCharges.crossbow1SCharge >= NewWeaponCharges.crossbow1SMax)
             {
                 // The shake grows with the wind-up; at the full 0.5 s the offset reaches up to
                 // 0.05 units.
@@ -180,11 +180,11 @@ namespace ProjectProphet.Behaviours
                 frost.material.SetFloat(FILL, -(secondaryCharge / secondaryChargeTime) + 1);
             }
             else
-                frost.material.SetFloat(FILL, NewWeaponCharges.crossbow1SCharge / 9);
+                frost.material.SetFloat(FILL, NewWeaponCharges.crossbow1SCharge / NewWeaponCharges.crossbow1SMax);
 
             // The exact comparison with 9 holds because Charge clamps with MoveTowards to
             // crossbow1SMax.
-            if (MonoSingleton<InputManager>.Instance.InputSource.Fire2.IsPressed && gc.activated && 9 == NewWeaponCharges.crossbow1SCharge)
+            if (MonoSingleton<InputManager>.Instance.InputSource.Fire2.IsPressed && gc.activated && NewWeaponCharges.crossbow1SMax == NewWeaponCharges.crossbow1SCharge)
             {
                 if (!src.isPlaying)
                     src.Play();
@@ -192,7 +192,7 @@ namespace ProjectProphet.Behaviours
                 src.volume = secondaryCharge * 1.7f;
                 // Wind-up rises at 1 per second and caps at secondaryChargeTime (0.5), so at most
                 // the pitch is 1.25 and the volume 0.85.
-                secondaryCharge = Mathf.MoveTowards(secondaryCharge, secondaryChargeTime, Time.deltaTime * 1);
+                secondaryCharge = Mathf.MoveTowards(secondaryCharge, secondaryChargeTime, Time.deltaTime);
             }
         }
 
@@ -219,7 +219,7 @@ namespace ProjectProphet.Behaviours
         /// Each match covers one divisor-sized slice of crossbow0SCharge and rotates from 112° down
         /// to 0° as its slice fills. Example: with divisor 6, match 1 covers 6 to 12.
         /// </summary>
-        private void Var1Update()
+        private void Var0Update()
         {
             for (int i = 0; i < matches.Length; i++)
             {
@@ -245,7 +245,7 @@ namespace ProjectProphet.Behaviours
 
             // The charged shot needs a fully reloaded primary (crossbow0Charge exactly 0.5) and no
             // cooldown still running.
-            bool hasAltFire = MonoSingleton<InputManager>.Instance.InputSource.Fire2.WasPerformedThisFrame && gc.activated && secondaryCharge <= 0 && variation == 0 && .5f == NewWeaponCharges.crossbow0Charge;
+            bool hasAltFire = MonoSingleton<InputManager>.Instance.InputSource.Fire2.WasPerformedThisFrame && gc.activated && secondaryCharge <= 0 && variation == 0 && NewWeaponCharges.crossbowMax == NewWeaponCharges.crossbow0Charge;
             if (hasAltFire)
             {
                 // Without the cheat, one divisor of charge is spent per shot and nothing fires
@@ -316,7 +316,7 @@ namespace ProjectProphet.Behaviours
             projectile.weaponType = weaponId + variation.ToString();
             projectile.sourceWeapon = gc.currentWeapon;
             Rigidbody rb = fired.GetComponent<Rigidbody>();
-            rb.velocity = (fired.transform.forward * (speed));
+            rb.velocity = fired.transform.forward * speed;
 
             cc.CameraShake(.5f);
 

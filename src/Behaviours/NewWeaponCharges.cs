@@ -21,7 +21,7 @@ namespace ProjectProphet.Behaviours
         public static float crossbow0SMax = 12;
         public static float crossbow0SCharge = crossbow0SMax;
 
-        public static float crossbow1SCharge = 9f;
+        public static float crossbow1SCharge = crossbow1SMax;
 
         private static bool crossbow1SCharged;
 
