@@ -309,7 +309,7 @@ namespace ProjectProphet
         }
 
         //antiHpHolder
-        private void AddFardDamage(float damage)
+        private void AddHardDamage(float damage)
         {
             // Adds the charge cost only while the total stays at or under chargeAntiLimit.
             // Otherwise it clamps to the limit, unless the total is already above it, in which
@@ -340,7 +340,7 @@ namespace ProjectProphet
                     NewWeaponCharges.sword0Exhaust++;
                 else NewWeaponCharges.sword0Exhaust *= 2;
             }
-            AddFardDamage(chargeAnti);
+            AddHardDamage(chargeAnti);
 
             lastChargeEid = null;
             chargeTime = 0.8f;
@@ -373,10 +373,10 @@ namespace ProjectProphet
                 // Forward speed fades with time left, with a floor of 0.2. Example: chargeMag 200
                 // and 0.8 s left gives 100*0.8 = 80; near the end it gives 100*0.2 = 20.
                 Vector3 newSpeed = (chargeFwd * (chargeMag/2)) * Mathf.Clamp(chargeTime, 0.2f, 2f);
-                newSpeed.y -= 12 * Mathf.Clamp((float)NewWeaponCharges.sword0Exhaust, 0f, 999f);
+                newSpeed.y -= 12 * Mathf.Clamp(NewWeaponCharges.sword0Exhaust, 0f, 999f);
                 mov.rb.velocity = newSpeed;
                 //Lil something to help during the spin
-                AddFardDamage(chargeAntiRate * Time.deltaTime);
+                AddHardDamage(chargeAntiRate * Time.deltaTime);
             }
 
             SwingCheck();
@@ -491,9 +491,9 @@ namespace ProjectProphet
                 splendorChargeSprite.enabled = false;
                 cc.CameraShake(1);
 
-                GameObject gameObject = Instantiate(splendorBlast, cc.transform.position, Quaternion.identity);
-                gameObject.transform.up = cc.transform.forward;
-                Explosion exp = gameObject.GetComponentInChildren<Explosion>(true);
+                GameObject blast = Instantiate(splendorBlast, cc.transform.position, Quaternion.identity);
+                blast.transform.up = cc.transform.forward;
+                Explosion exp = blast.GetComponentInChildren<Explosion>(true);
                 exp.sourceWeapon = gc.currentWeapon;
                 exp.hitterWeapon = "gabriel.splendorblast";
             }
@@ -540,7 +540,7 @@ namespace ProjectProphet
                 fwd = Quaternion.AngleAxis(UnityEngine.Random.value * 360f, cc.transform.forward) * fwd;
                 fwd = Quaternion.AngleAxis(intensity * UnityEngine.Random.Range(-1f, 1f), up) * fwd;
                 fwd = Quaternion.AngleAxis(intensity * UnityEngine.Random.Range(-1f, 1f), right) * fwd;
-                SpawnProjectile(spawnPos, fwd, 1.2f * (1), (splendorChargeMag + 1) * 30);
+                SpawnProjectile(spawnPos, fwd, 1.2f, (splendorChargeMag + 1) * 30);
                 Instantiate(swingSound);
                 cc.CameraShake(0.4f);
                 yield return new WaitForSeconds(0.03f);

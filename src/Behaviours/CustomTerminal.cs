@@ -124,8 +124,8 @@ namespace ProjectProphet.Behaviours
             {
                 // Colour previews now use the new model's colour getters; when getter is null the
                 // clone is only for display.
-                GunColorGetter[] newBlld = newModel.GetComponentsInChildren<GunColorGetter>();
-                getter.previewModel = newBlld;
+                GunColorGetter[] newGetters = newModel.GetComponentsInChildren<GunColorGetter>();
+                getter.previewModel = newGetters;
             }
             Transform newTsf = newModel.transform;
             Vector3 localPos = newTsf.localPosition;
@@ -318,9 +318,9 @@ namespace ProjectProphet.Behaviours
                     stuff.Title.enableAutoSizing = true;
                     stuff.Title.fontSizeMin = 5;
                     stuff.Title.fontSizeMax = 18;
-                    Vector2 vector2 = stuff.Title.rectTransform.sizeDelta;
-                    vector2.x = 100;
-                    stuff.Title.rectTransform.sizeDelta = vector2;
+                    Vector2 titleSize = stuff.Title.rectTransform.sizeDelta;
+                    titleSize.x = 100;
+                    stuff.Title.rectTransform.sizeDelta = titleSize;
                     if (variant.FontSize != 0)
                         stuff.Title.fontSize = variant.FontSize;
                     stuff.Icon.sprite = variant.Icon;

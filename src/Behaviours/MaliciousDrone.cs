@@ -65,27 +65,27 @@ namespace ProjectProphet.Behaviours
             {
                 checkingForCrash = true;
                 EnemyIdentifierIdentifier eidid = other.gameObject.GetComponent<EnemyIdentifierIdentifier>();
-                EnemyIdentifier battery = (eidid != null && eidid.eid != null) ? eidid.eid : other.gameObject.GetComponent<EnemyIdentifier>();
-                if (battery != null)
+                EnemyIdentifier enemy = (eidid != null && eidid.eid != null) ? eidid.eid : other.gameObject.GetComponent<EnemyIdentifier>();
+                if (enemy != null)
                 {
                     // The enemy's alive state is recorded before the damage, so the style bonus is
                     // only given for a kill made by this hit.
                     bool wasDead = true;
-                    if (!battery.dead)
+                    if (!enemy.dead)
                     {
                         wasDead = false;
                     }
-                    battery.hitter = "cannonball";
-                    battery.DeliverDamage(other.gameObject, (other.transform.position - transform.position).normalized * 100f, transform.position, 5f, true, 0f, null, false);
-                    if (battery == null || battery.dead)
+                    enemy.hitter = "cannonball";
+                    enemy.DeliverDamage(other.gameObject, (other.transform.position - transform.position).normalized * 100f, transform.position, 5f, true, 0f, null, false);
+                    if (enemy == null || enemy.dead)
                     {
                         if (!wasDead)
                         {
                             MonoSingleton<StyleHUD>.Instance.AddPoints(50, "CANNONBALLED", null, null, -1, "", "");
                         }
-                        if (battery != null)
+                        if (enemy != null)
                         {
-                            battery.Explode();
+                            enemy.Explode();
                         }
                         checkingForCrash = false;
                         return;
@@ -151,9 +151,9 @@ namespace ProjectProphet.Behaviours
                 parried = true;
                 rb.velocity = Vector3.zero;
                 transform.rotation = camObj.transform.rotation;
-                Punch component = MonoSingleton<FistControl>.Instance.currentPunch;
+                Punch punch = MonoSingleton<FistControl>.Instance.currentPunch;
                 // The punch animation is restarted from a fixed point of its Hook state.
-                component.anim.Play("Hook", -1, 0.065f);
+                punch.anim.Play("Hook", -1, 0.065f);
                 MonoSingleton<TimeController>.Instance.ParryFlash();
                 rb.AddForce(camObj.transform.forward * 70f, ForceMode.VelocityChange);
                 return;
@@ -175,8 +175,8 @@ namespace ProjectProphet.Behaviours
             if (!exploded && gameObject.activeInHierarchy)
             {
                 exploded = true;
-                GameObject gameObject = Instantiate(explosion, transform.position, Quaternion.identity);
-                gameObject.transform.SetParent(gz.goreZone, true);
+                GameObject boom = Instantiate(explosion, transform.position, Quaternion.identity);
+                boom.transform.SetParent(gz.goreZone, true);
                 // Any harpoons stuck in the drone are destroyed with it.
                 if (eid.drillers.Count > 0)
                 {

@@ -31,7 +31,7 @@ namespace ProjectProphet.Behaviours {
         public string weaponType;
         public GameObject sourceWeapon;
 
-        bool rebonuge;
+        bool rebounded;
         Vector3 reboundPoint, reboundNormal;
 
         public void Start()
@@ -136,7 +136,7 @@ namespace ProjectProphet.Behaviours {
                             float dot = Vector3.Dot(hit.normal, Vector3.up);
 
                             if (dot < 0.5f) {
-                                rebonuge = true;
+                                rebounded = true;
                                 reboundNormal = hit.normal;
                                 reboundPoint = hit.point;
                                 // OnDestroy then spawns the stake at the wall contact point instead
@@ -166,7 +166,7 @@ namespace ProjectProphet.Behaviours {
             MonoSingleton<TimeController>.Instance.HitStop(0.2f);
 
             Vector3 finalPos = transform.position;
-            if (rebonuge) finalPos = reboundPoint;
+            if (rebounded) finalPos = reboundPoint;
 
             Instantiate(detachSound, finalPos, Quaternion.identity);
             GameObject breaks = Instantiate(breakPrefab, finalPos, transform.rotation);

@@ -229,8 +229,7 @@ namespace ProjectProphet.Behaviours
                             if (ignites)
                             {
                                 Flammable flammable = eid.GetComponentInChildren<Flammable>();
-                                bool validTarget = flammable;
-                                if (validTarget)
+                                if (flammable)
                                 {
                                     flammable.Burn(2f, flammable.burning);
                                     MonoSingleton<StyleHUD>.Instance.AddPoints(igniteStylePoints, igniteStyleID, sourceWeapon);

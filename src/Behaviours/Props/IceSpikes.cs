@@ -12,37 +12,37 @@ namespace ProjectProphet.Behaviours.Props
 
         public float damageRate;
         public float persistenceTime;
-        private float pT;
+        private float persistenceTimer;
 
-        private float t;
+        private float pulseTimer;
 
         public override void Start()
         {
             base.Start();
-            // pT counts down the persistence time; when it runs out the ScaleTransform is enabled
-            // to shrink the spikes, and ScaleComplete presumably ends it.
-            pT = persistenceTime;
+            // persistenceTimer counts down the persistence time; when it runs out the
+            // ScaleTransform is enabled to shrink the spikes, and ScaleComplete presumably ends it.
+            persistenceTimer = persistenceTime;
             scale = GetComponent<ScaleTransform>();
         }
 
         public override void Update()
         {
             base.Update();
-            if (pT > 0)
+            if (persistenceTimer > 0)
             {
-                pT -= Time.deltaTime;
-                if (pT <= 0 && scale != null)
+                persistenceTimer -= Time.deltaTime;
+                if (persistenceTimer <= 0 && scale != null)
                 {
                     if (!scale.enabled) scale.enabled = true;
                 }
             }
             // While the pulse cooldown runs, the pulse flag and per-pulse hit list are cleared
             // each frame, so damage happens only in the frame the pulse starts.
-            if (t > 0)
+            if (pulseTimer > 0)
             {
-                t -= Time.deltaTime;
+                pulseTimer -= Time.deltaTime;
                 pulse = false;
-                balls.Clear();
+                pulseHits.Clear();
             }
         }
 
@@ -52,31 +52,31 @@ namespace ProjectProphet.Behaviours.Props
         /// Enemies already damaged in the current pulse; an enemy with several colliders is hit
         /// once per pulse.
         /// </summary>
-        List<EnemyIdentifier> balls = new List<EnemyIdentifier>();
+        List<EnemyIdentifier> pulseHits = new List<EnemyIdentifier>();
         public void OnTriggerStay(Collider other)
         {
-            if(t <= 0)
+            if(pulseTimer <= 0)
             {
                 // Starting a pulse reloads the cooldown; each pulse deals dps times damageRate,
                 // for example 10 dps every 0.5 s gives 5 per pulse.
-                t = damageRate;
+                pulseTimer = damageRate;
                 pulse = true;
             }
             if(pulse)
             {
                 if (other.gameObject.layer == 10 || other.gameObject.layer == 11)
                 {
-                    var eidirid = other.GetComponentInParent<EnemyIdentifierIdentifier>();
-                    var eid = eidirid != null ? eidirid.eid : null;
-                    if (balls.Contains(eid))
+                    var eidid = other.GetComponentInParent<EnemyIdentifierIdentifier>();
+                    var eid = eidid != null ? eidid.eid : null;
+                    if (pulseHits.Contains(eid))
                     {
                         return;
                     }
                     else
                     {
-                        balls.Add(eid);
+                        pulseHits.Add(eid);
                     }
-                    if (eidirid != null && eid != null)
+                    if (eidid != null && eid != null)
                     {
                         var col = eid.GetComponent<Collider>();
                         if (col != null && !eid.dead)

@@ -13,7 +13,7 @@ namespace ProjectProphet.Behaviours.Props
         public bool piercesHeavy;
 
         /// <summary>
-        /// Maximum number of enemies pierced before the stake embeds; pireceCt counts up to it.
+        /// Maximum number of enemies pierced before the stake embeds; pierceCt counts up to it.
         /// </summary>
         int pierceMax = 7;
         public CapsuleCollider myCol;
@@ -25,7 +25,7 @@ namespace ProjectProphet.Behaviours.Props
         private float hitTargetSpeed;
         private Vector3 hitTarget;
         bool hitEnvironment;
-        int pireceCt;
+        int pierceCt;
 
         /// <summary>
         /// Runs its own sweep each physics step so a fast stake cannot tunnel through thin geometry
@@ -121,7 +121,7 @@ namespace ProjectProphet.Behaviours.Props
                     eids.Add(eidid.eid);
                     // Embeds when the enemy's weight class is not pierceable or the pierce budget
                     // is spent; otherwise it passes through with a shorter hit stop.
-                    if (!(((eidid.eid.bigEnemy && piercesHeavy) || (!eidid.eid.bigEnemy && piercesLight)) && pireceCt < pierceMax))
+                    if (!(((eidid.eid.bigEnemy && piercesHeavy) || (!eidid.eid.bigEnemy && piercesLight)) && pierceCt < pierceMax))
                     {
                         hit = true;
                         NewHitEnemy(other.transform);
@@ -135,7 +135,7 @@ namespace ProjectProphet.Behaviours.Props
                     else
                     {
                         MonoSingleton<TimeController>.Instance.HitStop(0.01f);
-                        pireceCt++;
+                        pierceCt++;
                         NewDamageEnemy(other.transform, eidid.eid);
                     }
                 }

@@ -159,16 +159,16 @@ namespace ProjectProphet.Behaviours.Props
                 bool doDamage = true;
                 if (spreaded)
                 {
-                    ProjectileSpread componentInParent = GetComponentInParent<ProjectileSpread>();
-                    if (componentInParent != null)
+                    ProjectileSpread spread = GetComponentInParent<ProjectileSpread>();
+                    if (spread != null)
                     {
-                        if (componentInParent.hitEnemies.Contains(damagingEnemy))
+                        if (spread.hitEnemies.Contains(damagingEnemy))
                         {
                             doDamage = false;
                         }
                         else
                         {
-                            componentInParent.hitEnemies.Add(damagingEnemy);
+                            spread.hitEnemies.Add(damagingEnemy);
                         }
                     }
                 }
@@ -215,18 +215,18 @@ namespace ProjectProphet.Behaviours.Props
             }
             else if (!hittingPlayer && (other.gameObject.layer == 8 || other.gameObject.layer == 24) && active)
             {
-                Breakable component = other.gameObject.GetComponent<Breakable>();
-                if (component != null && !component.precisionOnly && (component.weak || strong))
+                Breakable breakable = other.gameObject.GetComponent<Breakable>();
+                if (breakable != null && !breakable.precisionOnly && (breakable.weak || strong))
                 {
-                    component.Break();
+                    breakable.Break();
                 }
             }
             else if (other.gameObject.layer == 0)
             {
-                Rigidbody componentInParent5 = other.GetComponentInParent<Rigidbody>();
-                if (componentInParent5 != null)
+                Rigidbody body = other.GetComponentInParent<Rigidbody>();
+                if (body != null)
                 {
-                    componentInParent5.AddForce(transform.forward * 1000f);
+                    body.AddForce(transform.forward * 1000f);
                 }
             }
         }
