@@ -26,16 +26,16 @@ namespace ProjectProphet
 
         private const string StageAddonsNamespace = "ProjectProphet.StageAddons";
 
-        public static Dictionary<int, StageAddon> sceneToBundle;
+        public static Dictionary<int, StageAddon> levelNumberToAddon;
         public static Dictionary<int, TipOfTheDay> levelNumberToTip;
         public static Dictionary<string, TipOfTheDay> levelNameToTip;
 
         public static List<KeyValuePair<string, string>> styleKVPs;
         public static List<KeyValuePair<string, float>> freshnessKVPs;
 
-        public static void InitWeps(string bundleDir)
+        public static void InitWeps(string bundlePath)
         {
-            coreBundle = AssetBundle.LoadFromFile(bundleDir);
+            coreBundle = AssetBundle.LoadFromFile(bundlePath);
             // Keeps the bundle from being freed by unused-asset cleanup while its prefabs are
             // still in use.
             coreBundle.hideFlags = HideFlags.DontUnloadUnusedAsset;
@@ -50,7 +50,7 @@ namespace ProjectProphet
 
         public static void InitStageAddons()
         {
-            sceneToBundle = new Dictionary<int, StageAddon>();
+            levelNumberToAddon = new Dictionary<int, StageAddon>();
             levelNumberToTip = new Dictionary<int, TipOfTheDay>();
             levelNameToTip = new Dictionary<string, TipOfTheDay>();
 
@@ -75,7 +75,7 @@ namespace ProjectProphet
                         ad.SetMethodInfo(info);
                         // Dictionary.Add throws if two addons claim the same stage, which aborts
                         // the rest of the scan.
-                        sceneToBundle.Add(ad.stage, ad);
+                        levelNumberToAddon.Add(ad.stage, ad);
                     }
                 }
 
@@ -85,7 +85,7 @@ namespace ProjectProphet
                     TipOfTheDay tot = info.GetCustomAttribute<TipOfTheDay>();
                     if (tot != null)
                     {
-                        tot.SetMethodInfo(info);
+                        tot.SetFieldInfo(info);
                         Utils.Log($"Found field {info.Name} in class {info.DeclaringType.Name} with level name of {tot.stage}");
 
                         // With no scene override a tip is keyed by level number, otherwise by

@@ -178,7 +178,7 @@ namespace ProjectProphet.Tests
         {
             StageAddon probe = new StageAddon(99);
             probe.SetMethodInfo(typeof(FlowTests).GetMethod(nameof(Probe), BindingFlags.Static | BindingFlags.NonPublic));
-            MetaDatabase.sceneToBundle[99] = probe;
+            MetaDatabase.levelNumberToAddon[99] = probe;
             SceneManager.Register("Level 9-9", 40, null);
             probeRuns = 0;
             try
@@ -196,7 +196,7 @@ namespace ProjectProphet.Tests
             }
             finally
             {
-                MetaDatabase.sceneToBundle.Remove(99);
+                MetaDatabase.levelNumberToAddon.Remove(99);
                 ProjectProphet.SwitchGabe(false);
             }
         }

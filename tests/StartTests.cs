@@ -13,7 +13,7 @@ namespace ProjectProphet.Tests
         [Fact]
         public void StartRegistersAddonsTipsStylesAndPatches()
         {
-            var addons = MetaDatabase.sceneToBundle.OrderBy(p => p.Key).Select(p => (p.Key, p.Value.gabe)).ToArray();
+            var addons = MetaDatabase.levelNumberToAddon.OrderBy(p => p.Key).Select(p => (p.Key, p.Value.gabe)).ToArray();
             Assert.Equal(new[] { (1, true), (2, true), (3, true), (5, true), (51, false), (52, false), (53, false), (62, false) }, addons);
             Assert.Equal(new[] { 2, 3, 4, 5, 11 }, MetaDatabase.levelNumberToTip.Keys.OrderBy(k => k));
             Assert.Equal(new[] { "Endless" }, MetaDatabase.levelNameToTip.Keys);

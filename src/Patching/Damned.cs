@@ -71,7 +71,7 @@ namespace ProjectProphet.Patching
             if (!_damned)
                 return;
             _damned = false;
-            if((bool)icon)
+            if(icon)
                 UnityEngine.Object.Destroy(icon);
             _harmony.UnpatchSelf();
         }
@@ -87,7 +87,7 @@ namespace ProjectProphet.Patching
 
         [HarmonyPatch(typeof(FinalRank), nameof(FinalRank.SetInfo))]
         [HarmonyPrefix]
-        public static void CheaterCheaterPumpkinEater(FinalRank __instance, int restarts, bool damage, bool majorUsed, ref bool cheatsUsed)
+        public static void MarkCheatsUsed(FinalRank __instance, int restarts, bool damage, bool majorUsed, ref bool cheatsUsed)
         {
             // Forces the cheats flag on every rank screen.
             cheatsUsed = true;

@@ -31,13 +31,13 @@ namespace ProjectProphet.Patching
             this.stage = stage;
         }
 
-        public void SetMethodInfo(FieldInfo info)
+        public void SetFieldInfo(FieldInfo info)
         {
             field = info;
         }
 
         /// <summary>
-        /// The marked field must be static; GetValue(null) reads it, and SetMethodInfo must run
+        /// The marked field must be static; GetValue(null) reads it, and SetFieldInfo must run
         /// first.
         /// </summary>
         public string GetTipOfTheDay()

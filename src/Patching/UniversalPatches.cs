@@ -14,16 +14,16 @@ namespace ProjectProphet.Patching
         /// <summary>
         /// Scene names compared against scene.name to pick early-access and construct add-ons.
         /// </summary>
-        private const string p1 = "005a4f2ce549277458596ee0f0d6e88c";
-        private const string p2 = "1f290c2101e628540bf9c6d1d2140750";
+        private const string earlyAccessScene1 = "005a4f2ce549277458596ee0f0d6e88c";
+        private const string earlyAccessScene2 = "1f290c2101e628540bf9c6d1d2140750";
         private const string construct = "7b3cb6a0a342eb54dafe5552d4820eeb";
 
         [HarmonyPatch(typeof(OptionsMenuToManager), "Start")]
         [HarmonyPostfix]
         private static void ProphetMainMenu(OptionsMenuToManager __instance)
         {
-            bool enablePopup = ProjectProphet.DidPopup.Value;
-            if (!enablePopup)
+            bool didPopup = ProjectProphet.DidPopup.Value;
+            if (!didPopup)
             {
                 var button = Utils.LoadAndInstantiateStage("00").GetComponentInChildren<Button>(true);
                 button.onClick.AddListener(() => ProjectProphet.ToggleOffPopup());
@@ -53,14 +53,14 @@ namespace ProjectProphet.Patching
                 {
                     switch(scene.name)
                     {
-                        case p1:
+                        case earlyAccessScene1:
                             GEA.EAAssurance();
                             break;
-                        case p2:
+                        case earlyAccessScene2:
                             GEA.EAAssurance();
                             break;
                         case construct:
-                            GConstruct.ILaunchedGarrysModAndInstalledAGabrielAvatarAndThisIsTheMostEuphoricExperienceIveHadInMyLife();
+                            GConstruct.PlayTestamentMusic();
                             break;
                     }
                     if (!isCurrentSceneBlank && currentScene.Contains("Tutorial"))
@@ -80,11 +80,11 @@ namespace ProjectProphet.Patching
                 }
                 else if (Utils.CastLevelNameToInt(currentScene, out int levelNum))
                 {
-                    if (MetaDatabase.sceneToBundle.TryGetValue(levelNum, out var pp))
+                    if (MetaDatabase.levelNumberToAddon.TryGetValue(levelNum, out var addon))
                     {
                         // Add-ons run only when their mode matches the current mode.
-                        if(pp.gabe == ProjectProphet.gabeOn)
-                            pp.RunAddon();
+                        if(addon.gabe == ProjectProphet.gabeOn)
+                            addon.RunAddon();
                     }
                     else if (levelNum >= levelCeil && ProjectProphet.gabeOn)
                     {
@@ -119,7 +119,7 @@ namespace ProjectProphet.Patching
 
         [HarmonyPatch(typeof(GameProgressSaver), "ReadFile")]
         [HarmonyPrefix]
-        private static bool FNAF(string path, ref object __result)
+        private static bool ReadFileAllowingProphetProgress(string path, ref object __result)
         {
             GameProgressSaver.PrepareFs();
             if (!File.Exists(path))
