@@ -40,27 +40,27 @@ namespace ProjectProphet.StageAddons
             GameObject stage = Utils.LoadAndInstantiateStage("01");
 
 
-            GameObject trolling = stage.transform.GetChild(0).gameObject;
+            GameObject pickupModel = stage.transform.GetChild(0).gameObject;
 
-            Transform final = GameObject.Find("RevolverPickUp").transform;
+            Transform revolverPickUp = GameObject.Find("RevolverPickUp").transform;
             // The collider is enlarged and the default revolver model hidden so the mod model
             // parented below takes their place.
-            final.GetComponent<BoxCollider>().size = new Vector3(2, 2, 5.5f);
-            final.GetChild(0).gameObject.SetActive(false);
+            revolverPickUp.GetComponent<BoxCollider>().size = new Vector3(2, 2, 5.5f);
+            revolverPickUp.GetChild(0).gameObject.SetActive(false);
 
-            trolling.transform.SetParent(final, true);
+            pickupModel.transform.SetParent(revolverPickUp, true);
 
-            GameObject cross = UnityEngine.Object.FindObjectOfType<OptionsMenuToManager>().gameObject;
-            foreach(Transform t in cross.transform)
+            GameObject optionsMenu = UnityEngine.Object.FindObjectOfType<OptionsMenuToManager>().gameObject;
+            foreach(Transform t in optionsMenu.transform)
             {
                 Utils.Log(t.gameObject.name);
             }
             // Child indices 3, 2 and 0 lead to the logo image in the options menu; the menu's
             // ordering must stay fixed.
-            Transform crossraw = cross.transform.GetChild(3);
-            crossraw = crossraw.GetChild(2);
-            crossraw = crossraw.GetChild(0);
-            crossraw.GetComponent<UnityEngine.UI.Image>().sprite = MetaDatabase.resources.logo;
+            Transform logo = optionsMenu.transform.GetChild(3);
+            logo = logo.GetChild(2);
+            logo = logo.GetChild(0);
+            logo.GetComponent<UnityEngine.UI.Image>().sprite = MetaDatabase.resources.logo;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace ProjectProphet.StageAddons
     public static class G02
     {
         [StageAddon(2)]
-        public static void WhoUpSwordsingTheyMachineRn()
+        public static void PlaceCrossbow()
         {
             GameObject stage = Utils.LoadAndInstantiateStage("02");
             // Takes the first WeaponPickUp found anywhere, so this relies on the stage holding

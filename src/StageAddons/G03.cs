@@ -7,7 +7,7 @@ namespace ProjectProphet.StageAddons
     public static class G03
     {
         [StageAddon(3)]
-        public static void WokeUltrakillBeLikeSwordstheychine()
+        public static void PlaceCrossbowAndBreaker()
         {
             GameObject stage = Utils.LoadAndInstantiateStage("03");
             GoreZone[] gors = Resources.FindObjectsOfTypeAll<GoreZone>();
@@ -41,7 +41,7 @@ namespace ProjectProphet.StageAddons
             foreach (Transform t in finalRevolver.transform)
             {
                 Object.Destroy(t.gameObject);
-            };
+            }
 
             Object.Destroy(finalRevolver.GetComponent<Animator>());
 
@@ -59,18 +59,18 @@ namespace ProjectProphet.StageAddons
 
             HudMessage[] hudMessagesRaw = Resources.FindObjectsOfTypeAll<HudMessage>();
             // Tutorial popups are identified by object name, or by a parent named Spot Light.
-            foreach (HudMessage hmm in hudMessagesRaw)
+            foreach (HudMessage hudMessage in hudMessagesRaw)
             {
-                if (hmm.gameObject.name == "Cube (3)")
+                if (hudMessage.gameObject.name == "Cube (3)")
                 {
-                    hmm.message = "<color=#00ffff>CROSSBOW</color>: Secondary fire's smokestream also ignites projectiles";
+                    hudMessage.message = "<color=#00ffff>CROSSBOW</color>: Secondary fire's smokestream also ignites projectiles";
                 }
-                else if (hmm.transform.parent.gameObject.name == "Spot Light")
+                else if (hudMessage.transform.parent.gameObject.name == "Spot Light")
                 {
                     // message and message2 sit on either side of the bound key name, which the
                     // HudMessage inserts between them.
-                    hmm.message = "<color=#00ffff>CROSSBOW</color>: Press '<color=orange>";
-                    hmm.message2 = "</color>' to launch an ignited stake that fires a flaming stream of smoke.";
+                    hudMessage.message = "<color=#00ffff>CROSSBOW</color>: Press '<color=orange>";
+                    hudMessage.message2 = "</color>' to launch an ignited stake that fires a flaming stream of smoke.";
                 }
             }
             ///////////////////////////////////////////////////////////////////////////////////////

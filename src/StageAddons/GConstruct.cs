@@ -7,7 +7,7 @@ namespace ProjectProphet.StageAddons
 {
     public class GConstruct
     {
-        public static void ILaunchedGarrysModAndInstalledAGabrielAvatarAndThisIsTheMostEuphoricExperienceIveHadInMyLife()
+        public static void PlayTestamentMusic()
         {
             // FindObjectsOfTypeAll also returns inactive and non-scene objects, so shops are
             // matched by name rather than by whichever one is active.

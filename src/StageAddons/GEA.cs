@@ -42,11 +42,11 @@ namespace ProjectProphet.StageAddons
 
         private static System.Collections.IEnumerator WaitAndLoad()
         {
-            // 1. WAIT until no scene is pending
+            // Waits until no scene is pending.
             while (!string.IsNullOrEmpty(SceneHelper.PendingScene))
                 yield return new WaitForEndOfFrame();
 
-            // 2. Try to load the scene, fallback to Main Menu if invalid
+            // Tries the end scene, and falls back to the main menu if it is invalid.
             try
             {
                 // If this throws, the fallback below goes straight to the main menu through

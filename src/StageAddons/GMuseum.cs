@@ -7,7 +7,7 @@ namespace ProjectProphet.StageAddons
         public static void RollCredits()
         {
             // Only loads and spawns the credits stage.
-            GameObject goobers = Utils.LoadAndInstantiateStage("m");
+            Utils.LoadAndInstantiateStage("m");
         }
     }
 }

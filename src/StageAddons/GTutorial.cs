@@ -30,7 +30,7 @@ namespace ProjectProphet.StageAddons
                     // scene, so its whole root is removed.
                     if(introText.gameObject.scene.name == "DontDestroyOnLoad")
                     {
-                        // G-HOOK: An intro that persisted across scenes is removed.
+                        // An intro that persisted across scenes is removed.
                         Object.Destroy(introText.gameObject.transform.root.gameObject);
                         continue;
                     }

@@ -83,9 +83,9 @@ namespace ProjectProphet.StageAddons
 
             // Enemy spawning stays off until the scene unloads; the instance is kept so it can be
             // undone.
-            DisableEnemySpawns cheek = new();
-            cheek.Enable();
-            floodSpawnDisabler = cheek;
+            DisableEnemySpawns spawnDisabler = new();
+            spawnDisabler.Enable();
+            floodSpawnDisabler = spawnDisabler;
 
             // Subscribing again on each activation would stack the handler, so it removes itself
             // after one call.

@@ -37,11 +37,11 @@ namespace ProjectProphet.StageAddons
                     stage.transform.parent = secretTransform.Find("5 Stuff");
                     stage.SetActive(true);
 
-                    Transform raw = secretTransform.Find("5 Nonstuff").Find("Walls");
+                    Transform walls = secretTransform.Find("5 Nonstuff").Find("Walls");
 
                     // Wall children 2 and 8 are hidden to open the way into the added room.
-                    raw.GetChild(2).gameObject.SetActive(false);
-                    raw.GetChild(8).gameObject.SetActive(false);
+                    walls.GetChild(2).gameObject.SetActive(false);
+                    walls.GetChild(8).gameObject.SetActive(false);
                 }
                 else if (go.name == "Rotated")
                 {

@@ -36,7 +36,7 @@ namespace ProjectProphet.StageAddons
                 return;
 
             GameObject stage = Utils.LoadAndInstantiateStage("62");
-            ObjectActivator oba = stage.transform.Find("UnlockRoom").Find("Stabber").GetComponent<ObjectActivator>();
+            ObjectActivator stabber = stage.transform.Find("UnlockRoom").Find("Stabber").GetComponent<ObjectActivator>();
 
             heresyEndCanvas = stage.transform.Find("Canvas").gameObject;
             heresyNailPrefab = stage.transform.Find("UnlockRoom").Find("Attack").Find("ProphetEnterSequence").Find("Nail").gameObject;
@@ -45,20 +45,20 @@ namespace ProjectProphet.StageAddons
 
             // Kept inactive so the template never shows in the level; NailPierce turns on each
             // clone.
-            heresyNailPrefab.gameObject.SetActive(false);
+            heresyNailPrefab.SetActive(false);
 
             // Replacing the event drops whatever listeners the stage asset had, so only LockPlayer
             // runs.
-            oba.events.onActivate = new UnityEvent();
-            oba.events.onActivate.AddListener(LockPlayer);
-            ObjectActivator oba2 = heresyEndCanvas.transform.Find("Intro").Find("LoadSlotOBA").GetComponent<ObjectActivator>();
-            oba2.events.onActivate = new UnityEvent();
-            oba2.events.onActivate.AddListener(EnterGabriel);
+            stabber.events.onActivate = new UnityEvent();
+            stabber.events.onActivate.AddListener(LockPlayer);
+            ObjectActivator loadSlot = heresyEndCanvas.transform.Find("Intro").Find("LoadSlotOBA").GetComponent<ObjectActivator>();
+            loadSlot.events.onActivate = new UnityEvent();
+            loadSlot.events.onActivate.AddListener(EnterGabriel);
 
-            ObjectActivator oba3 = stage.transform.Find("Electric Gate").Find("ActivateKey").GetComponentInChildren<ObjectActivator>(true);
+            ObjectActivator gateKey = stage.transform.Find("Electric Gate").Find("ActivateKey").GetComponentInChildren<ObjectActivator>(true);
 
             // Here a listener is added, so the gate's own activation behaviour still runs.
-            oba3.events.onActivate.AddListener(StartCheats);
+            gateKey.events.onActivate.AddListener(StartCheats);
 
             GameObject firstRoom = GameObject.Find("FirstRoom");
 
@@ -213,7 +213,7 @@ namespace ProjectProphet.StageAddons
             CameraController.Instance.gameObject.SetActive(false);
             heresyEmptyScene = AssetBundle.LoadFromFile(Path.Combine(Utils.PackedPath, "empty.lvl"));
             SceneManager.LoadScene(heresyEmptyScene.GetAllScenePaths()[0]);
-            heresyEndCanvas.gameObject.SetActive(true);
+            heresyEndCanvas.SetActive(true);
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace ProjectProphet.StageAddons
             AudioListener.volume = originalVol;
         }
 
-        static IEnumerator NailPierce(Vector3 cameraPos, Quaternion cameraRot, Vector3 startPos, Vector3 endPos, float speed)
+        static IEnumerator NailPierce(Vector3 cameraPos, Quaternion cameraRot, Vector3 startPos, Vector3 endPos, float duration)
         {
             GameObject nail = Object.Instantiate(heresyNailPrefab);
             Transform nailTsf = nail.transform;
@@ -277,13 +277,13 @@ namespace ProjectProphet.StageAddons
             nailTsf.localEulerAngles = rot;
 
             float t = 0;
-            // speed is a length of time in seconds, not a rate; with .07 the nail arrives within a
+            // duration is in seconds; with .07 the nail arrives within a
             // few frames. The last step can go past 1, which Vector3.Lerp clamps.
-            while (t < speed)
+            while (t < duration)
             {
                 t += Time.deltaTime;
-                nailTsf.position = Vector3.Lerp(startPos, endPos, t / speed);
-                nailTsf.localScale = Vector3.Lerp(startScale, endScale, t / speed);
+                nailTsf.position = Vector3.Lerp(startPos, endPos, t / duration);
+                nailTsf.localScale = Vector3.Lerp(startScale, endScale, t / duration);
                 yield return null;
             }
 
@@ -300,7 +300,7 @@ namespace ProjectProphet.StageAddons
                 heresyEmptyScene.Unload(true);
 
             // Changes save slot before the load, so the scene that follows reads slot 10.
-            GameProgressSaver.SetSlot(10);
+            GameProgressSaver.SetSlot(UniversalPatches.GabrielSlotNumber);
             SceneHelper.LoadScene("Tutorial", false);
         }
     }
