@@ -173,6 +173,7 @@ namespace ProjectProphet
             if (pi.Fire1.IsPressed && gc.activated && chargeCheck && !splendorCharging && (variation != 1 || !charging))
             {
                 targetsThisSwing.Clear();
+                lastChargeEid = null;
                 // A light swing cancels a running dash charge before it fires.
                 if (charging)
                     EndCharge();
@@ -413,7 +414,7 @@ namespace ProjectProphet
 
                 if (!env)
                 {
-                    SwingSuccess(hit.point, hit.transform, 1, 1, charging);
+                    SwingSuccess(hit.point, hit.transform, 1, 1, true);
                 }
 
 

@@ -118,15 +118,15 @@ namespace ProjectProphet.Tests
             body.GetComponent<EnemyIdentifierIdentifier>().eid = enemy;
             Press(input.Fire2);
             Host.Step(3);
-            Assert.Equal((8f, "slice"), (enemy.health, enemy.hitter));
+            Assert.Equal((8f, "slice", 1), (enemy.health, enemy.hitter, Count("Hit Sound(Clone)")));
             Assert.Equal(new[] { "justice.pierce" }, MonoSingleton<StyleHUD>.Instance.ids);
-            // Light swings after the dash each hit the same enemy again.
+            // Light swings after the dash each hit the same enemy again, with a hit sound each.
             Swing();
             Swing();
-            Assert.Equal(4f, enemy.health);
+            Assert.Equal((4f, 3), (enemy.health, Count("Hit Sound(Clone)")));
             enemy.dead = true;
             Swing();
-            Assert.Equal(4f, enemy.health);
+            Assert.Equal((4f, 3), (enemy.health, Count("Hit Sound(Clone)")));
 
             Object.DestroyImmediate(body);
             Coin coin = Target("Coin", 14, typeof(Coin)).GetComponent<Coin>();
